@@ -350,7 +350,7 @@ namespace WaveSetting
                         NoChange(tb_Pulses_Count, waveBoard.waves[index_Wave].Pulses_Count.data) == false ||
                         NoChange(tb_Front_Pulses_Count, waveBoard.waves[index_Wave].Front_Pulses_Count.data) == false ||
                         NoChange(tb_Back_Pulses_Count, waveBoard.waves[index_Wave].Back_Pulses_Count.data) == false ||
-                        NoChange(combo_Welding_Mode, waveBoard.waves[index_Wave].Welding_Mode) == false)
+                        NoChange(combo_Welding_Mode, waveBoard.waves[index_Wave].Welding_Mode.data) == false)
                     {
                         if (combo_Welding_Mode.SelectedIndex == 0)
                         {
