@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using WaveBoard_Lib;
 using Xunit;
 
@@ -34,6 +36,16 @@ namespace WaveBoard_Lib.Tests
         public void SetAutoIP_Gives_The_Error_Text_Without_Netsh()
         {
             Assert.NotNull(TCP_Helper.SetAutoIP(null));
+        }
+    }
+
+    public class ALGTests
+    {
+        [Fact]
+        public void Port_Names_Come_Sorted()
+        {
+            List<string> names = ALG.Get_Available_PortNames();
+            Assert.Equal(names.OrderBy(name => name), names);
         }
     }
 }

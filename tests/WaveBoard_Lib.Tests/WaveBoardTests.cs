@@ -75,14 +75,27 @@ namespace WaveBoard_Lib.Tests
         }
 
         [Fact]
+        public void Poll_Reads_The_Homepage_State()
+        {
+            //Work_Mode .. Ctrl_Mode; Trigger_Time 0x000186A1 x0.1
+            new ushort[] { 2, 7, 3, 0x0001, 0x86A1, 0x0001, 0x0002, 150, 500, 1, 1 }.CopyTo(this.sim.registers, 1);
+            WaveBoard board = Connect();
+            Assert.True(board.Read_Work_Mode() && board.Read_Work_State() && board.Read_Wave_Number() && board.Read_Trigger_Time() && board.Read_Trigger_Count()
+                && board.Read_Manual_Time() && board.Read_Full_Power() && board.Read_Power_Hold() && board.Read_Ctrl_Mode() && board.Read_WaveInfo());
+            WaveBoard.BaseInfo info = board.baseInfo;
+            Assert.Equal(new object[] { 2, 7, 3, 10000.1, 65538, 150, 500, 1, 1 }, new object[] { info.Work_Mode.data, info.Work_State.data, info.Wave_Number.data,
+                info.Trigger_Time.data, info.Trigger_Count.data, info.Manual_Time.data, info.Full_Power.data, info.Power_Hold.data, info.Ctrl_Mode.data });
+            //Read_WaveInfo() reads all 32 waves
+            Assert.Equal(20, board.waves[0].Start_Power.data);
+            Assert.Equal(0, board.waves[31].PointsPower[9].data);
+        }
+
+        [Fact]
         public void Homepage_Writes_Are_Read_Back_By_Another_Board()
         {
-            this.sim.registers[6] = 1;
-            this.sim.registers[7] = 2;
+            this.sim.registers[7] = 42;
             WaveBoard ui = Connect();
             WaveBoard other = Connect();
-            Assert.True(other.Read_Trigger_Count());
-            Assert.Equal(65538, other.baseInfo.Trigger_Count.data);
 
             Assert.True(ui.Write_Wave_Number(5));
             Assert.True(ui.Write_Full_Power(300));
