@@ -55,12 +55,11 @@ namespace WaveBoard_Lib
         }
 
         /// <summary>
-        /// 该适配器的第一个 IPv4 地址
+        /// 第一个有 IPv4 地址的适配器的 IPv4 地址
         /// </summary>
         public static string GetLocalIP()
         {
-            NetworkInterface network = Up_Networks().FirstOrDefault();
-            IPAddress ip = network == null ? null : IPv4(network);
+            IPAddress ip = Up_Networks().Select(IPv4).FirstOrDefault(a => a != null);
             return ip == null ? null : ip.ToString();
         }
 

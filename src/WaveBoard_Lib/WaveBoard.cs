@@ -146,6 +146,8 @@ namespace WaveBoard_Lib
                 if (this.serialPort != null)
                 {
                     this.serialPort.Close();
+                    //再连 IP 时不再走已关的串口
+                    this.serialPort = null;
                 }
                 if (this.tcpClient != null)
                 {

@@ -227,7 +227,7 @@ namespace WaveSetting
                 if (this.waveBoard.Test_Connect() == true)
                 {
                     this.grid_Login.Visibility = System.Windows.Visibility.Hidden;
-                    this.lb_COM.Content = this.combo_COM.Text;
+                    this.lb_COM.Content = this.combo_Way.SelectedIndex == 1 ? this.tb_IP.Text : this.combo_COM.Text;
                     this.tab1.Visibility = System.Windows.Visibility.Visible;
                     this.bar1.Visibility = System.Windows.Visibility.Visible;
 
@@ -262,14 +262,14 @@ namespace WaveSetting
             string failmsg = null;
             if (this.combo_Way.SelectedIndex == 1)
             {
-                failmsg = this.waveBoard.Init_IP(this.combo_COM.Text);
+                failmsg = this.waveBoard.Init_IP(this.tb_IP.Text);
             }
             else
             {
                 failmsg = this.waveBoard.Init_COM(this.combo_COM.Text);
             }
             this.grid_Login.Visibility = System.Windows.Visibility.Hidden;
-            this.lb_COM.Content = this.combo_COM.Text;
+            this.lb_COM.Content = this.combo_Way.SelectedIndex == 1 ? this.tb_IP.Text : this.combo_COM.Text;
             this.tab1.Visibility = System.Windows.Visibility.Visible;
             this.bar1.Visibility = System.Windows.Visibility.Visible;
 

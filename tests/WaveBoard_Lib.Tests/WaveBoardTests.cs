@@ -58,6 +58,9 @@ namespace WaveBoard_Lib.Tests
                     Assert.True(board.Test_Connect());
                     Assert.Equal(1.23, board.baseInfo.Version.data);
                     board.Close();
+                    //the same board then connects over IP
+                    Assert.Null(board.Init_IP("127.0.0.1"));
+                    Assert.True(board.Test_Connect());
                 }
                 finally
                 {
