@@ -118,34 +118,33 @@ namespace WaveSetting
                 this.combo_COM.Items.Clear();
                 return;
             }
-            object item = this.combo_COM.SelectedItem;
-            int count = this.combo_COM.Items.Count;
-            for (int i = count - 1; i >= 0; --i)
+            object selectedItem = this.combo_COM.SelectedItem;
+            for (int i = this.combo_COM.Items.Count - 1; i >= 0; --i)
             {
                 if (!portNames.Contains(this.combo_COM.Items[i] as string))
                 {
                     this.combo_COM.Items.RemoveAt(i);
                 }
             }
-            foreach (string item2 in portNames)
+            foreach (string portName in portNames)
             {
-                if (!this.combo_COM.Items.Contains(item2))
+                if (!this.combo_COM.Items.Contains(portName))
                 {
-                    this.combo_COM.Items.Add(item2);
+                    this.combo_COM.Items.Add(portName);
                 }
             }
-            if (item == null)
+            if (selectedItem == null)
             {
                 this.combo_COM.SelectedIndex = 0;
                 return;
             }
-            int num2 = this.combo_COM.Items.IndexOf(item);
-            if (num2 == -1)
+            int index = this.combo_COM.Items.IndexOf(selectedItem);
+            if (index == -1)
             {
                 this.combo_COM.SelectedIndex = 0;
                 return;
             }
-            this.combo_COM.SelectedIndex = num2;
+            this.combo_COM.SelectedIndex = index;
         }
 
         private void combo_Way_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -532,8 +531,7 @@ namespace WaveSetting
                     {
                         this.Cursor = System.Windows.Input.Cursors.Wait;
                         App.DoEvents();
-                        string allnetwork = null;
-                        bool? setOk = TCP_Helper.SetLocalToSameSegmentIP(allnetwork, this.tb_IP.Text);
+                        bool? setOk = TCP_Helper.SetLocalToSameSegmentIP(null, this.tb_IP.Text);
                         this.Cursor = System.Windows.Input.Cursors.Arrow;
                         if (setOk == null)
                         {
@@ -688,8 +686,8 @@ namespace WaveSetting
                             this.Cursor = System.Windows.Input.Cursors.Wait;
                             App.DoEvents();
                             //# 电脑指定网络适配器获取IP
-                            string allnetwork = this.list_Network[this.combo_Network.SelectedIndex].Id;
-                            bool? setOk = TCP_Helper.SetLocalToSameSegmentIP(allnetwork, this.tb_IP.Text);
+                            string adapterId = this.list_Network[this.combo_Network.SelectedIndex].Id;
+                            bool? setOk = TCP_Helper.SetLocalToSameSegmentIP(adapterId, this.tb_IP.Text);
                             this.Cursor = System.Windows.Input.Cursors.Arrow;
                             if (setOk == null)
                             {
@@ -756,8 +754,8 @@ namespace WaveSetting
             else
             {
                 //# 电脑指定网络适配器自动获取IP
-                string allnetwork = this.list_Network[this.combo_Network.SelectedIndex].Id;
-                string result = TCP_Helper.SetAutoIP(allnetwork);
+                string adapterId = this.list_Network[this.combo_Network.SelectedIndex].Id;
+                string result = TCP_Helper.SetAutoIP(adapterId);
                 if (result == null)
                 {
                     MessageBox.Show("自动获取IP设置成功！");
