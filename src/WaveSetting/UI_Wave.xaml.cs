@@ -454,15 +454,15 @@ namespace WaveSetting
         /// <summary>
         /// 判断是否数据没有更改
         /// </summary>
-        private bool? NoChange(ComboBox tb, object oldObj)
+        private bool? NoChange(ComboBox combo, object oldObj)
         {
-            if (tb.SelectedIndex < 0)
+            if (combo.SelectedIndex < 0)
             {
                 return null;
             }
             else
             {
-                int value = tb.SelectedIndex;
+                int value = combo.SelectedIndex;
 
                 bool result = false;
                 try
