@@ -4,6 +4,7 @@
 // For the COM path: socat pty,raw,echo=0,link=ttyWB0 tcp:127.0.0.1:502
 using System;
 using System.Threading;
+using WaveBoard_Lib;
 
 namespace WaveBoard_Sim
 {
@@ -11,7 +12,7 @@ namespace WaveBoard_Sim
     {
         static void Main(string[] args)
         {
-            int port = args.Length > 0 ? int.Parse(args[0]) : 502;
+            int port = args.Length > 0 ? int.Parse(args[0]) : WaveBoard.Port;
             Board_Sim board = new Board_Sim();
             board.Start(port);
             Console.WriteLine("WaveBoard_Sim (stand-in for the laser's waveform board) on 127.0.0.1:" + port);
